@@ -139,9 +139,9 @@ namespace ACadSharp.Entities
 {
     public abstract class Entity
     {
-        public Layer Layer = new Layer("0");
-        // Colour 256 and the ByLayer line type follow the entity's layer.
-        public Color Color = new Color(256);
+        public Layer Layer;
+        public Color Color;
+        // The default line type follows the entity's layer.
         public LineType LineType = new LineType("ByLayer");
         public double LineTypeScale = 1;
     }
