@@ -46,7 +46,7 @@ namespace ACadLib.Tests
             string record = Write(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drawing.xml")), true);
             Assert.Contains("Polyline2D Vertices=(Location=0,0) (Location=100,0) Layer=YTCPTY Color=1 LineType=ACAD_ISO02W100 LineTypeScale=2", record);
             Assert.Contains("Polyline2D Vertices=(Location=0,10) (Location=50,60) (Location=100,10) Layer=YTCPTY Color=256 LineType=ByLayer LineTypeScale=1", record);
-            Assert.Contains("TextEntity Style=CPTYZT InsertPoint=10,20,0 AlignmentPoint=10,20,0 Height=3.5 Rotation=30 Value=Plan A HorizontalAlignment=1 VerticalAlignment=2 Layer=YTCPTY", record);
+            Assert.Contains("TextEntity Style=CPTYZT InsertPoint=10,20,0 AlignmentPoint=10,20,0 Height=3.5 Rotation=30 Value=Plan A HorizontalAlignment=1 VerticalAlignment=2 Layer=YTCPTY Color=256", record);
             Assert.Contains("Circle Center=50,50,0 Radius=25 Layer=YTCPTY Color=3 LineType=ACAD_ISO02W100", record);
             Assert.Contains("Arc StartAngle=0 EndAngle=90 Center=150,50,0 Radius=30 Layer=YTCPTY Color=5 LineType=CPTYBP LineTypeScale=10", record);
         }
