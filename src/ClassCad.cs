@@ -5,6 +5,7 @@ using ACadSharp.Tables;
 using ACadSharp.Tables.Collections;
 using CSMath;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
@@ -36,8 +37,10 @@ namespace ACadLib
                         // Reads characters from the pointer up to the first null character, so the
                         // caller must pass a null-terminated UTF-16 path.
                         string result = new string(filename);
-                        DwgWriter writer = new DwgWriter(result, caddoc);
-                        writer.Write();
+                        using (DwgWriter writer = new DwgWriter(result, caddoc))
+                        {
+                            writer.Write();
+                        }
                     }
                 }
                 else
@@ -178,9 +181,8 @@ namespace ACadLib
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.LoadXml(xmlContent);
                 // The root element must carry a "version" attribute. Numbers here and below are
-                // parsed with the current culture's decimal separator, so "1.01" needs a culture
-                // that uses '.'.
-                double version = double.Parse(xmlDoc.DocumentElement.Attributes["version"].Value);
+                // parsed with the invariant culture, so "1.01" reads the same in every culture.
+                double version = double.Parse(xmlDoc.DocumentElement.Attributes["version"].Value, CultureInfo.InvariantCulture);
                 if (version > 1.01) return false;
                 XmlNodeList childNodes = xmlDoc.DocumentElement.ChildNodes;
                 // A root with no child elements counts as invalid input, not as an empty drawing.
@@ -204,8 +206,8 @@ namespace ACadLib
                         {
                             if (eventnode.Name == "Point")
                             {
-                                var x = double.Parse(eventnode.Attributes["x"].Value);
-                                var y = double.Parse(eventnode.Attributes["y"].Value);
+                                var x = double.Parse(eventnode.Attributes["x"].Value, CultureInfo.InvariantCulture);
+                                var y = double.Parse(eventnode.Attributes["y"].Value, CultureInfo.InvariantCulture);
                                 XY xy = new XY(x, y);
                                 ln.Vertices.Add(new Vertex2D(xy));
                             }
@@ -213,7 +215,7 @@ namespace ACadLib
                             {
                                 mainType = int.Parse(eventnode.Attributes["type"].Value);
                                 mainColor = int.Parse(eventnode.Attributes["color"].Value);
-                                mainScale = double.Parse(eventnode.Attributes["scale"].Value);
+                                mainScale = double.Parse(eventnode.Attributes["scale"].Value, CultureInfo.InvariantCulture);
                             }
                         }
                         // Only type 6 maps to a line type (the dashed ACAD_ISO02W100). Every other
@@ -235,14 +237,14 @@ namespace ACadLib
                         // Point, Txt, Height and Align are required. A missing one throws and
                         // makes the whole parse fail.
                         var pt = shapenode.SelectSingleNode("Point");
-                        var x = double.Parse(pt.Attributes["x"].Value);
-                        var y = double.Parse(pt.Attributes["y"].Value);
+                        var x = double.Parse(pt.Attributes["x"].Value, CultureInfo.InvariantCulture);
+                        var y = double.Parse(pt.Attributes["y"].Value, CultureInfo.InvariantCulture);
                         string str = shapenode.SelectSingleNode("Txt").InnerText;
-                        double fh = double.Parse(shapenode.SelectSingleNode("Height").InnerText);
+                        double fh = double.Parse(shapenode.SelectSingleNode("Height").InnerText, CultureInfo.InvariantCulture);
                         XmlNode xn = shapenode.SelectSingleNode("Align");
                         Int32 horzAlign = int.Parse(xn.Attributes["H"].Value);
                         Int32 vrtAlign = int.Parse(xn.Attributes["V"].Value);
-                        double rotation = double.Parse(xn.Attributes["rotate"].Value);
+                        double rotation = double.Parse(xn.Attributes["rotate"].Value, CultureInfo.InvariantCulture);
                         /////////
                         TextEntity txt1 = new TextEntity();
                         txt1.Style = caddoc.TextStyles["CPTYZT"];
@@ -271,13 +273,13 @@ namespace ACadLib
                     {
                         #region 圆
                         var pt = shapenode.SelectSingleNode("Center");
-                        double x0 = double.Parse(pt.Attributes["x0"].Value);
-                        double y0 = double.Parse(pt.Attributes["y0"].Value);
-                        double rad = double.Parse(shapenode.SelectSingleNode("Radius").InnerText);
+                        double x0 = double.Parse(pt.Attributes["x0"].Value, CultureInfo.InvariantCulture);
+                        double y0 = double.Parse(pt.Attributes["y0"].Value, CultureInfo.InvariantCulture);
+                        double rad = double.Parse(shapenode.SelectSingleNode("Radius").InnerText, CultureInfo.InvariantCulture);
                         XmlNode xn = shapenode.SelectSingleNode("Property");
                         Int32 mainType = int.Parse(xn.Attributes["type"].Value);
                         Int32 mainColor = int.Parse(xn.Attributes["color"].Value);
-                        double mainScale = double.Parse(xn.Attributes["scale"].Value);
+                        double mainScale = double.Parse(xn.Attributes["scale"].Value, CultureInfo.InvariantCulture);
                         Circle c = new Circle();
                         XYZ cPt = new XYZ(x0, y0, 0);
                         c.Center = cPt;
@@ -299,16 +301,16 @@ namespace ACadLib
                         #region 圆弧
                         double a1, a2;
                         var pt = shapenode.SelectSingleNode("Center");
-                        double x0 = double.Parse(pt.Attributes["x0"].Value);
-                        double y0 = double.Parse(pt.Attributes["y0"].Value);
-                        double rad = double.Parse(shapenode.SelectSingleNode("Radius").InnerText);
+                        double x0 = double.Parse(pt.Attributes["x0"].Value, CultureInfo.InvariantCulture);
+                        double y0 = double.Parse(pt.Attributes["y0"].Value, CultureInfo.InvariantCulture);
+                        double rad = double.Parse(shapenode.SelectSingleNode("Radius").InnerText, CultureInfo.InvariantCulture);
                         XmlNode xnx = shapenode.SelectSingleNode("Angle");
-                        a1 = double.Parse(xnx.Attributes["a1"].Value);
-                        a2 = double.Parse(xnx.Attributes["a2"].Value);
+                        a1 = double.Parse(xnx.Attributes["a1"].Value, CultureInfo.InvariantCulture);
+                        a2 = double.Parse(xnx.Attributes["a2"].Value, CultureInfo.InvariantCulture);
                         XmlNode xn = shapenode.SelectSingleNode("Property");
                         Int32 mainType = int.Parse(xn.Attributes["type"].Value);
                         Int32 mainColor = int.Parse(xn.Attributes["color"].Value);
-                        double mainScale = double.Parse(xn.Attributes["scale"].Value);
+                        double mainScale = double.Parse(xn.Attributes["scale"].Value, CultureInfo.InvariantCulture);
                         Arc c = new Arc();
                         XYZ cPt = new XYZ(x0, y0, 0);
                         c.Center = cPt;

@@ -29,7 +29,8 @@ namespace ACadLib.Tests
                     written = new ClassCad().write(filename);
                 }
             });
-            caller.CurrentCulture = CultureInfo.InvariantCulture;
+            // A comma-decimal culture: the XML's dot decimals must still be read as such.
+            caller.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
             caller.SetApartmentState(ApartmentState.STA);
             caller.Start();
             caller.Join();

@@ -186,7 +186,7 @@ namespace ACadSharp.Entities
 namespace ACadSharp.IO
 {
     /// <summary>Writes one line per header value, table entry and model-space entity.</summary>
-    public class DwgWriter
+    public class DwgWriter : IDisposable
     {
         private readonly string path;
         private readonly CadDocument document;
@@ -209,6 +209,9 @@ namespace ACadSharp.IO
                 lines.Add(entry.GetType().Name + " " + Fields(entry));
             File.WriteAllLines(path, lines);
         }
+
+        // Holds no stream between calls: Write opens and closes the file itself.
+        public void Dispose() { }
 
         private static string Fields(object value) => string.Join(" ", value.GetType()
             .GetFields(BindingFlags.Public | BindingFlags.Instance)
