@@ -81,7 +81,7 @@ namespace ACadLib
                 // Code page 936 lets Chinese text values be stored in the DWG.
                 caddoc.Header.CodePage = "ANSI_936";
 
-                // 2. 设置默认文字样式
+                // 设置默认文字样式
                 TextStylesTable textStyles = caddoc.TextStyles;
                 // This only changes the Standard style created by CreateDefaults. No new Standard
                 // style is added if it is absent.
@@ -123,8 +123,7 @@ namespace ACadLib
                 shapeSegment.ShapeNumber = 130;
                 shapeSegment.Style = tstyle1;
                 shapeSegment.Scale = 0.5;
-                XY Offset = new XY(0, 0.5);
-                shapeSegment.Offset = Offset;
+                shapeSegment.Offset = new XY(0, 0.5);
                 shapeSegment.Rotation = 0.0;
                 ltCpTy.AddSegment(shapeSegment);
                 LineType.Segment gapSegment = new LineType.Segment();
@@ -160,8 +159,7 @@ namespace ACadLib
                 // Every entity is placed on this layer, and its colour 7 is what ByLayer entities
                 // inherit.
                 Layer acallayerCpTy = new Layer("YTCPTY");
-                Color ktyrd = new Color((short)7);
-                acallayerCpTy.Color = ktyrd;
+                acallayerCpTy.Color = new Color(7);
                 caddoc.Layers.Add(acallayerCpTy);
 
             }
@@ -248,23 +246,20 @@ namespace ACadLib
                         /////////
                         TextEntity txt1 = new TextEntity();
                         txt1.Style = caddoc.TextStyles["CPTYZT"];
-                        XYZ InsertPoint = new XYZ(x, y, 0);
-                        txt1.InsertPoint = InsertPoint;
+                        txt1.InsertPoint = new XYZ(x, y, 0);
                         txt1.Height = fh;
                         txt1.Value = str;
                         txt1.Layer = caddoc.Layers["YTCPTY"];
                         // Text colour is always ByLayer (256), so it follows the YTCPTY layer
                         // colour.
-                        Color colrd = new Color((short)256);
-                        txt1.Color = colrd;
+                        txt1.Color = new Color(256);
                         // The H and V integers are cast straight to the enums without a range
                         // check, so the XML must use the enum's numeric values.
                         txt1.HorizontalAlignment = (ACadSharp.Entities.TextHorizontalAlignment)horzAlign;
                         txt1.VerticalAlignment = (ACadSharp.Entities.TextVerticalAlignmentType)vrtAlign;
                         // The alignment point equals the insert point, so non-default alignments
                         // are anchored at the same XML point.
-                        XYZ AlignmentPoint = new XYZ(x, y, 0);
-                        txt1.AlignmentPoint = AlignmentPoint;
+                        txt1.AlignmentPoint = new XYZ(x, y, 0);
                         txt1.Rotation = rotation;
                         caddoc.ModelSpace.Entities.Add(txt1);
                         #endregion
