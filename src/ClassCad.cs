@@ -200,20 +200,20 @@ namespace ACadLib
                         Int32 mainType = 0;
                         Int32 mainColor = 256;
                         double mainScale = 1;
-                        foreach (XmlNode eventnode in shapenode.ChildNodes)
+                        foreach (XmlNode childnode in shapenode.ChildNodes)
                         {
-                            if (eventnode.Name == "Point")
+                            if (childnode.Name == "Point")
                             {
-                                var x = double.Parse(eventnode.Attributes["x"].Value, CultureInfo.InvariantCulture);
-                                var y = double.Parse(eventnode.Attributes["y"].Value, CultureInfo.InvariantCulture);
+                                var x = double.Parse(childnode.Attributes["x"].Value, CultureInfo.InvariantCulture);
+                                var y = double.Parse(childnode.Attributes["y"].Value, CultureInfo.InvariantCulture);
                                 XY xy = new XY(x, y);
                                 ln.Vertices.Add(new Vertex2D(xy));
                             }
-                            else if (eventnode.Name == "Property")
+                            else if (childnode.Name == "Property")
                             {
-                                mainType = int.Parse(eventnode.Attributes["type"].Value);
-                                mainColor = int.Parse(eventnode.Attributes["color"].Value);
-                                mainScale = double.Parse(eventnode.Attributes["scale"].Value, CultureInfo.InvariantCulture);
+                                mainType = int.Parse(childnode.Attributes["type"].Value);
+                                mainColor = int.Parse(childnode.Attributes["color"].Value);
+                                mainScale = double.Parse(childnode.Attributes["scale"].Value, CultureInfo.InvariantCulture);
                             }
                         }
                         // Only type 6 maps to a line type (the dashed ACAD_ISO02W100). Every other
